@@ -32,13 +32,8 @@ namespace AppServer
             ServiceHost locHost = new ServiceHost(typeof(ServicioBridge));
             locHost.AddServiceEndpoint(typeof(IBridgeServiceWcf), new NetTcpBinding(SecurityMode.None),
                 "net.tcp://localhost:" + pPuerto + "/KNmDesprWCF");
-            ServiceDebugBehavior locDebug = locHost.Description.Behaviors.Find<ServiceDebugBehavior>();
-            if (locDebug == null)
-            {
-                locDebug = new ServiceDebugBehavior();
-                locHost.Description.Behaviors.Add(locDebug);
-            }
-            locDebug.IncludeExceptionDetailInFaults = true;
+            // ServiceHost adds a ServiceDebugBehavior of its own.
+            locHost.Description.Behaviors.Find<ServiceDebugBehavior>().IncludeExceptionDetailInFaults = true;
             locHost.Open();
             return locHost;
         }
