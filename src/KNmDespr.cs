@@ -300,7 +300,8 @@ namespace KNmDesprBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // Opens a fresh channel on every call. The previous channel is not closed here.
+            // Opens a fresh channel on every call. The previous one, which may be broken, is aborted first.
+            if (com != null) ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IBridgeServiceWcf>(valueA, valueB).Channel;
         }
 

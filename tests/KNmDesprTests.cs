@@ -79,6 +79,21 @@ namespace KNmDesprBD.Tests
         }
 
         [Fact]
+        public void Set_Appserver_RepetidoNoDejaAbiertoElCanalAnterior()
+        {
+            // The server holds a limited number of sessions: channels left open would use them up
+            // and the next login would hang.
+            KNmDespr locDespr = Abrir();
+            object locSalida;
+            string locError;
+            for (int i = 0; i < 25; i++)
+            {
+                locDespr.Set_Appserver("localhost", g_servidor.Puerto.ToString());
+                Assert.Equal(0, locDespr.ProgramLogin(new object[] { "ana", "clave" }, out locSalida, out locError));
+            }
+        }
+
+        [Fact]
         public void ProgramLogin_AceptaRechazaYSinServidorDevuelveCeroConElError()
         {
             KNmDespr locDespr = Abrir();
