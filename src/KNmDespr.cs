@@ -33,8 +33,8 @@ namespace KNmDesprBD
         /// Holds the last Set_Appserver arguments so InicializaServer can rebuild the channel to
         /// the same endpoint.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_puerto;
 
         /// <summary>
         /// User-facing inactivity text, used in place of the exception's own message for most
@@ -53,7 +53,7 @@ namespace KNmDesprBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
 
             // ProgramLogin returns 0 on a communication error or timeout, so a failed reconnect
             // does not stop here. The retry that follows then fails on the new channel.
@@ -296,13 +296,13 @@ namespace KNmDesprBD
                 throw new COMException(ex.GetType().FullName + ex.Message);
             }
         }
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStPuerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = pStServidor;
+            g_puerto = pStPuerto;
             // Opens a fresh channel on every call. The previous one, which may be broken, is aborted first.
             if (com != null) ((IClientChannel)com).Abort();
-            com = new ServiceWrapper<IBridgeServiceWcf>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IBridgeServiceWcf>(pStServidor, pStPuerto).Channel;
         }
 
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
