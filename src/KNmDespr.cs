@@ -69,11 +69,11 @@ namespace KNmDesprBD
         {
             try
             {
-                object a = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null result is handed back as DBNull so the COM side gets a database null
                 // instead of an empty variant.
-                if (a == null) return DBNull.Value;
-                else return a;
+                if (resultado == null) return DBNull.Value;
+                else return resultado;
             }
             catch (FaultException e)
             {
@@ -86,20 +86,20 @@ namespace KNmDesprBD
                 // reconnect and the single retry. A second failure escapes this method
                 // unconverted.
                 InicializaServer();
-                object a = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (a == null)
+                object resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (resultado == null)
                     return DBNull.Value;
                 else
-                    return a;
+                    return resultado;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                object a = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (a == null)
+                object resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (resultado == null)
                     return DBNull.Value;
                 else
-                    return a;
+                    return resultado;
             }
             catch (Exception e)
             {
@@ -313,10 +313,10 @@ namespace KNmDesprBD
                 // replayed by InicializaServer and fails again there.
                 g_data_in = p_data_in;
                 object[] locP_data_in = (object[])p_data_in;
-                object[] originalP_data_out;
-                int result = com.ProgramLogin(locP_data_in, out originalP_data_out, out p_txtError);
-                p_data_out = originalP_data_out;
-                return result;
+                object[] locP_data_out;
+                int locResult = com.ProgramLogin(locP_data_in, out locP_data_out, out p_txtError);
+                p_data_out = locP_data_out;
+                return locResult;
             }
             catch (FaultException ex)
             {
@@ -344,22 +344,22 @@ namespace KNmDesprBD
 
         public int Generic(object pDataIN, out object pDataOUT)
         {
-            object[] locData1;
+            object[] locpDataIN;
 
             // DBNull becomes { "" }. Any other value must already be an object[].
             if (pDataIN is DBNull)
             {
-                locData1 = new object[1];
-                locData1[0] = "";
+                locpDataIN = new object[1];
+                locpDataIN[0] = "";
             }
             else
-                locData1 = (object[])pDataIN;
-            object[] locData11;
+                locpDataIN = (object[])pDataIN;
+            object[] locpDataOUT;
 
             try
             {
-                int locResult = com.Generic(locData1, out locData11);
-                pDataOUT = locData11;
+                int locResult = com.Generic(locpDataIN, out locpDataOUT);
+                pDataOUT = locpDataOUT;
                 return locResult;
             }
             catch (FaultException ex)
@@ -512,9 +512,9 @@ namespace KNmDesprBD
             {
                 object[] locpDataIN = (object[])pDataIN;
                 object[] locpDataOUT;
-                int locpStError = com.EjecutarSQL(locpDataIN, out locpDataOUT, out pStError);
+                int locResult = com.EjecutarSQL(locpDataIN, out locpDataOUT, out pStError);
                 pDataOUT = locpDataOUT;
-                return locpStError;
+                return locResult;
             }
             catch (FaultException ex)
             {
@@ -528,18 +528,18 @@ namespace KNmDesprBD
                 // this handler.
                 object[] locpDataIN = (object[])pDataIN;
                 object[] locpDataOUT;
-                int locpStError = com.EjecutarSQL(locpDataIN, out locpDataOUT, out pStError);
+                int locResult = com.EjecutarSQL(locpDataIN, out locpDataOUT, out pStError);
                 pDataOUT = locpDataOUT;
-                return locpStError;
+                return locResult;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
                 object[] locpDataIN = (object[])pDataIN;
                 object[] locpDataOUT;
-                int locpStError = com.EjecutarSQL(locpDataIN, out locpDataOUT, out pStError);
+                int locResult = com.EjecutarSQL(locpDataIN, out locpDataOUT, out pStError);
                 pDataOUT = locpDataOUT;
-                return locpStError;
+                return locResult;
             }
             catch (Exception D_Ex)
             {
