@@ -117,7 +117,7 @@ namespace KNmDesprBD
             object[] object_params;
             // The service takes object[]. Any argument that is not already an array is wrapped in
             // a one-element array, for example 5 becomes { 5 }.
-            if (!(Params is DBNull) && Params is object[])
+            if (Params is object[])
                 object_params = (object[])Params;
             else
             {
@@ -460,8 +460,7 @@ namespace KNmDesprBD
             try
             {
                 object[] locpDataIN = (object[])pDataIN;
-                int locGenerarRMT = com.GenerarRMT(locpDataIN);
-                return locGenerarRMT;
+                return com.GenerarRMT(locpDataIN);
             }
             catch (FaultException ex)
             {
