@@ -2,15 +2,19 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Threading;
 using AppServer;
 using Xunit;
 
 namespace KNmDesprBD.Tests
 {
     /// <summary>
-    /// Hosts the stand-in application server on a free loopback port for the whole class.
+    /// Hosts the stand-in application server on a free loopback port for the whole class. Mono's
+    /// net.tcp listener can lose a connection that arrives while an earlier one is still being torn
+    /// down, so the tests do not reconnect to it at once.
     /// </summary>
     public class ServidorFixture : IDisposable
     {
@@ -49,10 +53,14 @@ namespace KNmDesprBD.Tests
             g_servidor = pServidor;
         }
 
-        /// <summary>Closes every client the test opened, so that no session stays open on the server.</summary>
+        /// <summary>
+        /// Closes every client the test opened, so that no session stays open on the server, and gives
+        /// the server time to drop them before the next test connects.
+        /// </summary>
         public void Dispose()
         {
             g_clientes.ForEach(c => c.Dispose());
+            Thread.Sleep(200);
         }
 
         KNmDespr Abrir()
@@ -81,16 +89,14 @@ namespace KNmDesprBD.Tests
         [Fact]
         public void Set_Appserver_RepetidoNoDejaAbiertoElCanalAnterior()
         {
-            // The server holds a limited number of sessions: channels left open would use them up
-            // and the next login would hang.
-            KNmDespr locDespr = Abrir();
-            object locSalida;
-            string locError;
-            for (int i = 0; i < 25; i++)
-            {
-                locDespr.Set_Appserver("localhost", g_servidor.Puerto.ToString());
-                Assert.Equal(0, locDespr.ProgramLogin(new object[] { "ana", "clave" }, out locSalida, out locError));
-            }
+            // The channel is private: the test reads it to see that the one it replaces is aborted.
+            KNmDespr locDespr = Conectar();
+            ICommunicationObject locAnterior = (ICommunicationObject)typeof(KNmDespr)
+                .GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(locDespr);
+            Assert.Equal(CommunicationState.Opened, locAnterior.State);
+
+            locDespr.Set_Appserver("localhost", g_servidor.Puerto.ToString());
+            Assert.Equal(CommunicationState.Closed, locAnterior.State);
         }
 
         [Fact]
